@@ -15,8 +15,8 @@ public static class BannerTitleUtility
     /// <returns>Updated image</returns>
     public static Image UpdateBannerTitle(Image image, CardRarity rarity)
     {
-        // Only Unique cards get the custom banner; every other rarity returns the image untouched.
-        if(rarity != CardRarity.Unique)
+        // Only EPIC titles get the custom banner; every other rarity returns the image untouched.
+        if(rarity != CardRarity.EPIC)
         {
             return image;
         }
@@ -36,9 +36,9 @@ public static class BannerTitleUtility
     /// <returns>Updated image</returns>
     public static Image UpdateBannerColor(Image image, CardRarity rarity)
     {
-        // Same Unique-only rule as UpdateBannerTitle, so calling this alone on other rarities is a
+        // Same EPIC-only rule as UpdateBannerTitle, so calling this alone on other rarities is a
         // no-op.
-        if(rarity != CardRarity.Unique)
+        if(rarity != CardRarity.EPIC)
         {
             return image;
         }

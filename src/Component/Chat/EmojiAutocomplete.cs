@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using TeslRebornPlugin.Utils.RichText.EmojiSheetLoader;
+using static TeslRebornPlugin.Utils.RichText.EmojiSheetLoader;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -49,7 +49,7 @@ namespace TeslRebornPlugin.Patch.Inventory
                         // An empty query shows every tile; otherwise it is a case-insensitive
                         // substring match on the deck name.
                         bool flag = string.IsNullOrEmpty(value) || component.DeckNameText.text.IndexOf(value, global::System.StringComparison.OrdinalIgnoreCase) >= 0;
-                        ((Component)component).gameObject.SetActive(flag);
+                        ((UnityEngine.Component)component).gameObject.SetActive(flag);
                         if (_activeDeckId == 0L && flag)
                         {
                             _activeDeckId = component.GetDeckId();

@@ -4,7 +4,7 @@ using System.Reflection;
 using HarmonyLib;
 using Pixelplacement;
 using SparkleServices;
-using SparkleServices.Inventory;
+using static SparkleServices.Inventory;
 using TeslRebornPlugin.Utils;
 using UnityEngine;
 using Object = UnityEngine.Object;

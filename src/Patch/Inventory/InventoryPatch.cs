@@ -6,8 +6,8 @@ using TeslRebornPlugin.Patch.Stats;
 using TeslRebornPlugin.Utils;
 using SparkleServices;
 using SimpleJSON;
-using SparkleServices.Endpoints;
-using SparkleServices.Inventory;
+using static SparkleServices.Endpoints;
+using static SparkleServices.Inventory;
 namespace TeslRebornPlugin.Patch.Inventory
 {
     /// <summary>
@@ -27,7 +27,7 @@ namespace TeslRebornPlugin.Patch.Inventory
         [HarmonyPatch("OnResponse")]
         public static bool Prefix_OnResponse(InventoryListResponse response)
         {
-            if (response.resultCode == ResultCode.Success)
+            if (response.resultCode == ResultCode.SUCCESS)
             {
                 List<DeckStats> deckStats = new();
                 // The request is asynchronous, so tiles drawn before it completes show no stats;

@@ -146,7 +146,7 @@ namespace TeslRebornPlugin.Patch.News
                 secondaryNewsItems[i].Root.SetActive(false);
 
             Plugin.Logger.LogInfo($"Fetching news from: {url}");
-            var newsFetcher = new HTTPRequest(new Uri(url), (req, resp) =>
+            var newsFetcher = new BestHTTP.HTTPRequest(new Uri(url), (req, resp) =>
             {
                 // Passing null as the fallback on the retry bounds the chain to two requests; the
                 // callback then gets the second response, whatever its outcome.

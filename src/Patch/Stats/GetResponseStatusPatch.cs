@@ -16,5 +16,10 @@ namespace TeslRebornPlugin.Patch.Stats
             var baseServicesFetchType = typeof(BaseServicesFetch<>).MakeGenericType(typeof(SparkleServices.Stats.FetchStatsResponse));
             return AccessTools.Method(baseServicesFetchType, "GetResponseStatus");
         }
+
+        // An empty postfix: the method is patched without changing behaviour.
+        static void Postfix()
+        {
+        }
     }
 }
