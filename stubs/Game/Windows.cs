@@ -119,6 +119,8 @@ public class LocalizationManager : Singleton<LocalizationManager>
     public string CurrentLanguageCode = "en";
     public string CurrentCultureName = "en-US";
 
+    private void Awake() => SetLanguage(CurrentLanguageCode);
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetLanguage(string languageCode)
     {

@@ -278,14 +278,14 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
             showSettings.SetLocalizedMessages(new List<string> { $":{emojiName}:" });
 
             Pixelplacement.Singleton<TooltipManager>.Instance.ShowTooltip(showSettings, _emojiAnchor);
-            // Only the emoji path records _lastLinkIndex; a hovered plain link has ApplyHover run
-            // again on each frame.
-            _lastLinkIndex = linkIndex;
         }
         else
         {
             ApplyHover(link.GetLinkID());
         }
+
+        // Both paths record _lastLinkIndex, so leaving a plain link also restores the text.
+        _lastLinkIndex = linkIndex;
     }
 
     private void ApplyHover(string linkId)
