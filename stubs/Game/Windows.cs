@@ -23,6 +23,15 @@ public static class GameUi
         go.transform.SetParent(parent, false);
         return go.AddComponent<T>();
     }
+
+    public static T Stretched<T>(T component) where T : Component
+    {
+        var rect = (RectTransform)component.transform;
+        rect.anchorMin = Vector2.zero;
+        rect.anchorMax = Vector2.one;
+        rect.sizeDelta = Vector2.zero;
+        return component;
+    }
 }
 
 public class CreditsWin
@@ -373,9 +382,8 @@ public class FriendsChatWin : MonoBehaviour
         inputRect.pivot = new Vector2(0.5f, 0);
         inputRect.sizeDelta = new Vector2(0, 80);
         _input.gameObject.AddComponent<LayoutElement>();
-        _input.textViewport = (RectTransform)new GameObject("TextArea").transform;
-        _input.textViewport.SetParent(inputRect, false);
-        _input.textComponent = GameUi.Child<TextMeshProUGUI>(_input.textViewport, "Text");
+        _input.textViewport = GameUi.Stretched(GameUi.Child<RectTransform>(inputRect, "TextArea"));
+        _input.textComponent = GameUi.Stretched(GameUi.Child<TextMeshProUGUI>(_input.textViewport, "Text"));
         _input.textComponent.fontSize = 20;
     }
 }

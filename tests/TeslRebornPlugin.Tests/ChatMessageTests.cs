@@ -12,7 +12,7 @@ using Xunit;
 namespace TeslRebornPlugin.Tests;
 
 [Collection("Plugin")]
-public class ChatMessageTests
+public class ChatMessageTests : SceneTest
 {
     private static int _nextId = 1;
 
