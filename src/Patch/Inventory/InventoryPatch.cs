@@ -108,8 +108,7 @@ namespace TeslRebornPlugin.Patch.Inventory
 
         public static void UpdateMatchEntryData(Deck deck)
         {
-            MatchEntryExtended entry = StatsPatch.MatchEntryData.Find(me => me.deckId == deck.id);
-            if (entry != null)
+            foreach (MatchEntryExtended entry in StatsPatch.MatchEntryData.FindAll(me => me.deckId == deck.id))
             {
                 entry.deckName = deck.DisplayName;
             }
