@@ -39,7 +39,7 @@ namespace TeslRebornPlugin.Patch.Match
     public class MatchSeekingWinPatch
     {
         /// <summary>
-        /// This index is saved but never read when the button is restored.
+        /// Saved in Show and put back when the button is restored.
         /// </summary>
         private static int _friendsWinDesktopIndex = -1;
         /// <summary>
@@ -128,6 +128,8 @@ namespace TeslRebornPlugin.Patch.Match
                 // button is not in the overlay and this branch is skipped.
                 friendsBtn.SetParent(_placeholder.transform.parent, false);
                 friendsBtn.SetAsFirstSibling();
+                if (friendsWinDesktop != null)
+                    friendsWinDesktop.SetSiblingIndex(_friendsWinDesktopIndex);
                 // DestroyImmediate frees the layout slot at once instead of at the end of the
                 // frame.
                 GameObject.DestroyImmediate(_placeholder);
