@@ -166,7 +166,7 @@ public class ChatInputTests : SceneTest
 public static class GameObjectExtensions
 {
     public static T[] GetComponentsInChildrenOf<T>(this GameObject root) =>
-        Enumerable.Range(0, 1).SelectMany(_ => Walk(root.transform)).Select(t => t.GetComponent<T>()).Where(c => c != null).ToArray();
+        Walk(root.transform).Select(t => t.GetComponent<T>()).Where(c => c != null).ToArray();
 
     private static System.Collections.Generic.IEnumerable<Transform> Walk(Transform t) =>
         new[] { t }.Concat(t.Cast<Transform>().SelectMany(Walk));
