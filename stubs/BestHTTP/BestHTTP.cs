@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 namespace BestHTTP
 {
-    public enum HTTPMethods { Get, Post }
+    public enum HTTPMethods { Get }
 
     public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
     public delegate void OnHeaderEnumerationDelegate(string header, List<string> values);
@@ -45,12 +45,10 @@ namespace BestHTTP
         public HTTPRequest(Uri uri, HTTPMethods methodType, OnRequestFinishedDelegate callback)
         {
             Uri = uri;
-            MethodType = methodType;
             _callback = callback;
         }
 
         public Uri Uri { get; }
-        public HTTPMethods MethodType { get; }
         public bool DisableCache { get; set; }
 
         public void AddHeader(string name, string value)
@@ -75,7 +73,7 @@ namespace BestHTTP
                 uri = new UriBuilder(uri) { Scheme = target.Scheme, Host = target.Host, Port = target.Port }.Uri;
             }
 
-            var message = new HttpRequestMessage(MethodType == HTTPMethods.Post ? HttpMethod.Post : HttpMethod.Get, uri);
+            var message = new HttpRequestMessage(HttpMethod.Get, uri);
             EnumerateHeaders((name, values) => message.Headers.TryAddWithoutValidation(name, values), true);
 
             HTTPResponse response = null;

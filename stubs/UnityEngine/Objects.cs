@@ -59,8 +59,6 @@ namespace UnityEngine
         }
 
         internal void MarkDestroyed() { _destroyed = true; Live.Remove(this); }
-
-        public static T FindObjectOfType<T>() where T : Object => Resources.FindObjectsOfTypeAll<T>().FirstOrDefault();
     }
 
     public static class Resources
