@@ -110,8 +110,8 @@ namespace UnityEngine
             get
             {
                 var parentSize = ParentSize;
-                var size = Vector2.Scale(parentSize, anchorMax - anchorMin) + sizeDelta;
-                if (RootCanvas != null) size = parentSize;
+                // A root canvas covers the screen; any other rect follows its anchors and size delta.
+                var size = RootCanvas != null ? parentSize : Vector2.Scale(parentSize, anchorMax - anchorMin) + sizeDelta;
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
         }
