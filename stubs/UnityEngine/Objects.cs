@@ -111,7 +111,7 @@ namespace UnityEngine
             bool before = activeInHierarchy;
             _active = value;
             if (before == activeInHierarchy) return;
-            foreach (var behaviour in transform.SelfAndDescendants().Where(t => t.gameObject._active)
+            foreach (var behaviour in transform.SelfAndDescendants().Where(t => t == transform || t.gameObject._active)
                          .SelectMany(t => t.gameObject.Components.OfType<Behaviour>()).ToList())
             {
                 if (value) behaviour.Wake();

@@ -73,6 +73,18 @@ public class ChatMessageTests : SceneTest
     }
 
     [Fact]
+    public void AReusedEntry_ShowsTheNextMessage_AndIsFoundUnderItsId()
+    {
+        var (entry, rich, _) = ShowMessage("first");
+        var id = _nextId++;
+
+        entry.SetData(new Message { Id = id, Username = "bob", Text = "second", Type = MessageType.Incoming });
+
+        Assert.Matches("^<b>bob</b> .*\nsecond$", rich.text);
+        Assert.Same(entry.GetComponent<TeslRebornPlugin.Component.Chat.ChatMessageTextField>(), ChatMessageEntryPatch.GetMessageTextField(id));
+    }
+
+    [Fact]
     public void LeavingAPlainLink_RestoresTheText()
     {
         var (entry, rich, _) = ShowMessage("see https://example.org/a now");
@@ -108,7 +120,7 @@ public class ChatMessageTests : SceneTest
         var folder = Path.Combine(Plugin.GetImagesPath(), "emojis");
         File.WriteAllText(Path.Combine(folder, "nopng.json"), "{}");
         File.WriteAllText(Path.Combine(folder, "badpos.json"),
-            "{\"SpriteSize\":64,\"Groups\":[{\"Name\":\"g\",\"Sprites\":[{\"Row\":1,\"Column\":9,\"Name\":\"far\"},{\"Row\":2,\"Column\":4,\"Name\":\"last\"}]}]}");
+            "{\"SpriteSize\":64,\"Groups\":[{\"Name\":\"g\",\"Sprites\":[{\"Row\":1,\"Column\":9,\"Name\":\"far\"},{\"Row\":0,\"Column\":1,\"Name\":\"top\"},{\"Row\":2,\"Column\":0,\"Name\":\"left\"},{\"Row\":2,\"Column\":4,\"Name\":\"last\"}]}]}");
         File.Copy(Path.Combine(folder, "emojis.png"), Path.Combine(folder, "badpos.png"), true);
         var loader = new EmojiSheetLoader();
         EmojiSheetLoader.EmojiSpriteSheet missingJson = null, missingPng = null, badPosition = null;
@@ -124,7 +136,7 @@ public class ChatMessageTests : SceneTest
         Assert.Null(missingPng);
         Assert.Contains("JSON file not found", log);
         Assert.Contains("Image file not found", log);
-        Assert.Contains("Invalid [column x row] position for sprite \"far\"", log);
+        Assert.All(new[] { "far", "top", "left" }, name => Assert.Contains($"Invalid [column x row] position for sprite \"{name}\"", log));
         Assert.Equal("last", badPosition.Asset.spriteInfoList[7].name);
         Assert.Single(badPosition.Asset.spriteInfoList, s => s != null);
     }

@@ -157,6 +157,8 @@ public class OnlineTests : SceneTest
         Assert.False(label.gameObject.activeSelf);
         tile.SetData(DeckTwo, false);
         Assert.Equal(("0/3 (0%)", true), (label.text, label.gameObject.activeSelf));
+        var fresh = picker.AddDeck(new Deck { id = 9, DisplayName = "No stats" });
+        Assert.False(fresh.transform.Find("WinLossRatioContainer/WinLossRatioLabel").gameObject.activeSelf);
 
         long created = 0;
         ServicesManager.Instance.Inventory.CreateDeck(new Deck { DisplayName = "New" }, (ok, id) => created = id);

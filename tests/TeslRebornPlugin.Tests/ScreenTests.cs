@@ -62,7 +62,7 @@ public class ScreenTests : SceneTest
     }
 
     [Fact]
-    public void Matchmaking_MovesTheFriendsButtonIntoTheOverlay_AndPutsEverythingBackOnCancel()
+    public void Matchmaking_MovesTheFriendsButtonIntoTheOverlay_AndPutsEverythingBackOnCancelOrDisable()
     {
         var (seeking, row, button, friendsWin) = MatchmakingScene();
 
@@ -76,6 +76,11 @@ public class ScreenTests : SceneTest
         Assert.Equal(new[] { "Core_Btn_Friends", "Core_Btn_Other" }, row.Cast<Transform>().Select(t => t.gameObject.name));
         Assert.Equal(1, friendsWin.GetSiblingIndex());
         Assert.False(seeking.gameObject.activeSelf);
+
+        seeking.Show();
+        seeking.gameObject.SetActive(false);
+        Assert.Equal(new[] { "Core_Btn_Friends", "Core_Btn_Other" }, row.Cast<Transform>().Select(t => t.gameObject.name));
+        Assert.Equal(1, friendsWin.GetSiblingIndex());
     }
 
     [Fact]

@@ -37,12 +37,12 @@ namespace TeslRebornPlugin.Patch.Chat
                 textField = __instance.gameObject.AddComponent<ChatMessageTextField>();
                 textField.Initialize(hiddenInputField, Settings.ChatWindowFontSize.GetInt(22), message.Type, FriendsChatWinPatch.RichTextFormatter);
                 hiddenInputField.gameObject.SetActive(false);
-                _textFieldMapping[message.Id] = textField;
-                // The first time a message is seen fixes its timestamp, so rebinding it later does
-                // not move the time shown.
-                if (!_messageTimestamps.ContainsKey(message.Id))
-                    _messageTimestamps[message.Id] = DateTime.Now;
             }
+            _textFieldMapping[message.Id] = textField;
+            // The first time a message is seen fixes its timestamp, so rebinding it later does
+            // not move the time shown.
+            if (!_messageTimestamps.ContainsKey(message.Id))
+                _messageTimestamps[message.Id] = DateTime.Now;
             textField.SetText(message.Username, message.Text, _messageTimestamps[message.Id]);
         }
 

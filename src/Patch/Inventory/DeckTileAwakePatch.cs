@@ -123,10 +123,14 @@ namespace TeslRebornPlugin.Patch.Inventory
             newTextComponent.resizeTextForBestFit = false;
             newTextComponent.lineSpacing = 1f;
             newTextComponent.raycastTarget = false;
-            // With no stats yet the clone keeps the copied text until a later SetData fills it in.
+            // With no stats yet the label stays hidden until a later SetData fills it in.
             if (deckStats != null)
             {
                 newTextComponent.text = $"{deckStats.wins}/{deckStats.losses} ({deckStats.GetWinRate()}%)";
+            }
+            else
+            {
+                newLabel.SetActive(false);
             }
 
             // A CanvasGroup copied from the name object could otherwise swallow clicks meant for

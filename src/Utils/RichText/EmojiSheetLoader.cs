@@ -226,11 +226,9 @@ public class EmojiSheetLoader
             {
                 foreach (var sprite in group.Sprites)
                 {
-                    // Rows or columns of zero or below are not caught here and give negative
-                    // indices.
-                    if (sprite.Column > Columns || sprite.Row > Rows)
+                    if (sprite.Column < 1 || sprite.Row < 1 || sprite.Column > Columns || sprite.Row > Rows)
                     {
-                        Plugin.Logger.LogError($"Invalid [column x row] position for sprite \"{sprite.Name}\". Column and row values can't be greater than [{Columns} x {Rows}]");
+                        Plugin.Logger.LogError($"Invalid [column x row] position for sprite \"{sprite.Name}\". Column and row values must be from 1 to [{Columns} x {Rows}]");
                         continue;
                     }
                     
@@ -250,8 +248,6 @@ public class EmojiSheetLoader
                         scale = 1
                     };
                         
-                    // Negative indices pass this check, and writing them into the list then
-                    // throws.
                     if (index > Columns * Rows -1)
                     {
                         Plugin.Logger.LogError($"Calculated sprite index {index} for sprite \"{sprite.Name}\" exceeds the maximum index of {Asset.spriteInfoList.Count -1}. Check the column and row values for this sprite.");
