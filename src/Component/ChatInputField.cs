@@ -211,9 +211,9 @@ namespace TeslRebornPlugin.Component
             _inputField.text = fullText.Insert(start, text);
 
             // The caret goes after the inserted text. With start 5 and "abc" this is 8. The field
-            // may reset the caret when text is assigned, so the value is applied later in
-            // LateUpdate.
-            _lengthChange = _inputField.stringPosition + text.Length;
+            // may reset the caret when text is assigned, so the value is taken from start and
+            // applied later in LateUpdate.
+            _lengthChange = start + text.Length;
         }
 
         public void InsertTextOnLastCaretPosition(string text)

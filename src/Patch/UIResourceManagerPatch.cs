@@ -16,7 +16,7 @@ namespace TeslRebornPlugin.Patch
             // elsewhere.
             if (titleRarity == CardRarity.EPIC)
             {
-                Plugin.Logger.LogInfo("Redirecting legendary title banner to common banner");
+                Plugin.Logger.LogInfo("Redirecting epic title banner to common banner");
                 titleRarity = CardRarity.COMMON;
             }
         }

@@ -98,7 +98,8 @@ public class MenuTests : SceneTest
     {
         var common = UIResourceManager.Instance.GetTitleBannerSprite(CardRarity.COMMON);
         GameManager.Instance.Config.Titles = new() { Title("keeper", CardRarity.EPIC) };
-        Assert.Same(common, UIResourceManager.Instance.GetTitleBannerSprite(CardRarity.EPIC));
+        var log = TestUi.Logs(() => Assert.Same(common, UIResourceManager.Instance.GetTitleBannerSprite(CardRarity.EPIC)));
+        Assert.Contains("Redirecting epic title banner to common banner", log);
 
         var item = new GameObject("TitleItem").AddComponent<PlayerProfileTitleItem>();
         item.SetData(Title("keeper", CardRarity.EPIC));

@@ -195,7 +195,7 @@ public class OnlineTests : SceneTest
         }).ToList();
         List<string> Tooltip(MatchEntry entry, string deck) => entry.transform.Find(deck).GetComponent<TooltipTrigger>().Messages;
 
-        Assert.Equal(new DateTime(2026, 12, 1, 18, 5, 0).ToString("g", new System.Globalization.CultureInfo("en-US")), entries[0].transform.Find("WinLoss(Clone)").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal(new DateTime(2026, 12, 1, 18, 5, 0).ToString("g", new System.Globalization.CultureInfo("en-US")), entries[0].transform.Find("PlayedAtText").GetComponent<TextMeshProUGUI>().text);
         Assert.Equal(-50 + 350, ((RectTransform)entries[0].transform.Find("WinLoss")).offsetMin.x);
         Assert.Equal(new[] { "<b>Deck One</b>\n<size=16>2/1 (67%)</size>" }, Tooltip(entries[0], "UserDeck"));
         Assert.Equal(new[] { "<b>Foe</b>\n<color=red><deleted></color>" }, Tooltip(entries[0], "OpponentDeck"));
@@ -207,9 +207,17 @@ public class OnlineTests : SceneTest
         entries[0].transform.Find("UserDeck").GetComponent<Button>().onClick.Invoke();
         Assert.Equal(("DeckEditorState", 1L), (MenuOnboardingProgress.Instance.MenuStateMachine.currentState, DeckEditorState.PendingEditDeckId));
 
+        var deckImage = (RectTransform)entries[0].transform.Find("UserDeck/Frame/Image");
+        var imageSize = deckImage.sizeDelta;
+        entries[0].UpdateUi(Matches[1]);
+        Assert.Equal(new DateTime(2026, 12, 2, 9, 0, 0).ToString("g", new System.Globalization.CultureInfo("en-US")), Assert.Single(entries[0].transform.Cast<Transform>(), t => t.name == "PlayedAtText").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal((-50 + 350, imageSize), (((RectTransform)entries[0].transform.Find("WinLoss")).offsetMin.x, deckImage.sizeDelta));
+        entries[0].transform.Find("UserDeck").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(2L, DeckEditorState.PendingEditDeckId);
+
         LocalizationManager.Instance.CurrentCultureName = "pl-PL";
         var polish = TestUi.OnCanvas<MatchEntry>();
         polish.UpdateUi(Matches[0]);
-        Assert.Equal("01-12-2026 18:05", polish.transform.Find("WinLoss(Clone)").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal("01-12-2026 18:05", polish.transform.Find("PlayedAtText").GetComponent<TextMeshProUGUI>().text);
     }
 }

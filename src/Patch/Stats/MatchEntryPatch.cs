@@ -24,6 +24,7 @@ namespace TeslRebornPlugin.Patch.Stats
     {
         private const float PlayedAtWidth = 250f;
         private const float PlayedAtStartOffset = 15f;
+        private const string PlayedAtName = "PlayedAtText";
 
         /// <summary>
         /// Maps the AI difficulty names in match data to localization keys. Any other value except
@@ -58,11 +59,21 @@ namespace TeslRebornPlugin.Patch.Stats
 
             MatchEntryExtended matchEntryExtData = StatsPatch.MatchEntryData[entryIndex];
 
-            // Create and configure the "played at" text label
-            CreatePlayedAtText(winLossText, matchEntryExtData);
+            // The label and the shift are made on an entry's first UpdateUi; a later call only
+            // refreshes the date.
+            Transform playedAtLabel = winLossText.transform.parent.Find(PlayedAtName);
+            if (playedAtLabel != null)
+            {
+                playedAtLabel.GetComponent<LocalizeTextMeshProUGUI>().SetLocalizedText(FormatPlayedAt(matchEntryExtData.playedAt));
+            }
+            else
+            {
+                // Create and configure the "played at" text label
+                CreatePlayedAtText(winLossText, matchEntryExtData);
 
-            // Adjust the win/loss text position
-            UpdateWinLossText(winLossText);
+                // Adjust the win/loss text position
+                UpdateWinLossText(winLossText);
+            }
 
             // Update deck information with deck stats
             UpdateDeckInfo(__instance, matchEntryExtData, match);
@@ -75,9 +86,9 @@ namespace TeslRebornPlugin.Patch.Stats
 
         private static void CreatePlayedAtText(LocalizeTextMeshProUGUI winLossText, MatchEntryExtended matchEntryData)
         {
-            // A clone of the win/loss label keeps its style; each UpdateUi call adds another
-            // clone.
+            // A clone of the win/loss label keeps its style; its name lets a later UpdateUi find it.
             GameObject textObject = Object.Instantiate(winLossText.gameObject, winLossText.transform.parent);
+            textObject.name = PlayedAtName;
             LocalizeTextMeshProUGUI newText = textObject.GetComponent<LocalizeTextMeshProUGUI>();
             TextMeshProUGUI textComponent = newText.GetComponent<TextMeshProUGUI>();
 
@@ -104,8 +115,7 @@ namespace TeslRebornPlugin.Patch.Stats
 
             Vector2 winLossStartPos = winLossRT.offsetMin;
             Vector2 winLossEndPos = winLossRT.offsetMax;
-            // Shifts the win/loss label 350 units right to make room for the date. Each call
-            // shifts it again.
+            // Shifts the win/loss label 350 units right to make room for the date.
             winLossEndPos.x += PlayedAtWidth + 100f; //shift win/loss text to the end of a panel
             winLossStartPos.x += PlayedAtWidth + 100f;
 
@@ -157,27 +167,29 @@ namespace TeslRebornPlugin.Patch.Stats
 
             if (matchEntryExtData.deckId != -1)
             {
-                // The button is added once only, so repeated UpdateUi calls do not stack
-                // listeners.
-                if (userDeckImageRoot.gameObject.GetComponent<Button>() == null)
+                // The button is added once only, and its listener is replaced on each UpdateUi,
+                // so listeners do not stack and the click opens the deck shown now.
+                Button openDeckStatsButton = userDeckImageRoot.gameObject.GetComponent<Button>();
+                if (openDeckStatsButton == null)
                 {
-                    Button openDeckStatsButton = userDeckImageRoot.gameObject.AddComponent<Button>();
+                    openDeckStatsButton = userDeckImageRoot.gameObject.AddComponent<Button>();
                     openDeckStatsButton.transition = Selectable.Transition.None;
-                    openDeckStatsButton.onClick.AddListener(() =>
-                    {
-                        // Without a current menu state, changing to the deck editor cannot
-                        // proceed, so the click is ignored.
-                        if (Singleton<MenuOnboardingProgress>.Instance.MenuStateMachine.currentState == null)
-                        {
-                            Plugin.Logger.LogError("No main menu current state...");
-                            return;
-                        }
-
-                        DeckEditorState.SetPendingEditDeckId(matchEntryExtData.deckId);
-                        Singleton<MenuOnboardingProgress>.Instance.MenuStateMachine
-                            .ChangeState(nameof(DeckEditorState), "");
-                    });
                 }
+                openDeckStatsButton.onClick.RemoveAllListeners();
+                openDeckStatsButton.onClick.AddListener(() =>
+                {
+                    // Without a current menu state, changing to the deck editor cannot
+                    // proceed, so the click is ignored.
+                    if (Singleton<MenuOnboardingProgress>.Instance.MenuStateMachine.currentState == null)
+                    {
+                        Plugin.Logger.LogError("No main menu current state...");
+                        return;
+                    }
+
+                    DeckEditorState.SetPendingEditDeckId(matchEntryExtData.deckId);
+                    Singleton<MenuOnboardingProgress>.Instance.MenuStateMachine
+                        .ChangeState(nameof(DeckEditorState), "");
+                });
             }
 
             if (tooltipTrigger == null)
@@ -271,8 +283,10 @@ namespace TeslRebornPlugin.Patch.Stats
         {
             foreach (var deckImage in deckImages)
             {
-                // AddComponent runs on every call, and a second Image on the same object fails, so
-                // this assumes one pass per entry.
+                // The frame is added and sized on the first pass only; a second Image on the same
+                // object would fail.
+                if (deckImage.transform.parent.GetComponent<Image>() != null)
+                    continue;
                 Image staticCircleBtnImage = deckImage.transform.parent.gameObject.AddComponent<Image>();
                 staticCircleBtnImage.preserveAspect = true;
                 // The circle frame grows by 4 while the deck image shrinks by 4.5, leaving a
