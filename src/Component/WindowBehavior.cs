@@ -100,8 +100,9 @@ public class WindowBehavior : MonoBehaviour, IDragHandler, IPointerDownHandler, 
             rectTransform.offsetMin += new Vector2(0, overflow);
         }
 
-        // The minimum size is enforced after the screen-edge trim, so when the canvas is too small
-        // the minimum wins and the panel may overflow again.
+        // The minimum size is enforced after the screen-edge trim, on the trimmed bounds, so when
+        // the canvas is too small the minimum wins and the panel may overflow again.
+        bounds = GetLocalBoundsInCanvas(target, canvasRect);
         if (bounds.width < MinWidth)
         {
             float add = MinWidth - bounds.width;

@@ -20,13 +20,13 @@ public static class Json
             throw new FileNotFoundException($"File {filePath} does not exist.");
         }
 
-        var sr = new StreamReader(filePath);
+        using var sr = new StreamReader(filePath);
         var data = fsJsonParser.Parse(sr.ReadToEnd());
         
         T result = default;
 
-        // Throws on any deserialization warning as well as on failure; the reader is not closed if
-        // this throws.
+        // Throws on any deserialization warning as well as on failure; the reader is still closed
+        // when this throws.
         _serializer.TryDeserialize(data, ref result).AssertSuccessWithoutWarnings();
         sr.Close();
 

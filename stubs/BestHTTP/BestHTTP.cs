@@ -57,6 +57,8 @@ namespace BestHTTP
             values.Add(value);
         }
 
+        public void SetHeader(string name, string value) => _headers[name] = new List<string> { value };
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void EnumerateHeaders(OnHeaderEnumerationDelegate callback, bool callBeforeSendCallback)
         {

@@ -241,6 +241,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
         TMP_LinkInfo link = _richText.textInfo.linkInfo[linkIndex];
         if (link.GetLinkID().StartsWith("emoji+"))
         {
+            ResetLinks();
             if (_emojiAnchor == null)
             {
                 // A single anchor object is created lazily and reused; it is moved onto each emoji
@@ -281,10 +282,13 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
         }
         else
         {
+            Pixelplacement.Singleton<TooltipManager>.Instance.HideTooltip();
             ApplyHover(link.GetLinkID());
         }
 
-        // Both paths record _lastLinkIndex, so leaving a plain link also restores the text.
+        // Both paths record _lastLinkIndex, so leaving a plain link also restores the text. Each
+        // path clears what the other shows, so moving straight from one link to another leaves no
+        // stale highlight or tooltip.
         _lastLinkIndex = linkIndex;
     }
 

@@ -11,14 +11,14 @@ namespace TeslRebornPlugin.Patch.Http
     {
         /// <summary>
         /// Runs before every header enumeration, so each outgoing request carries the plugin
-        /// version header.
+        /// version header once, however often its headers are enumerated.
         /// </summary>
         [HarmonyPrefix]
         [HarmonyPatch("EnumerateHeaders", new System.Type[] { typeof(OnHeaderEnumerationDelegate), typeof(bool) })]
         public static void EnumerateHeaders_Prefix(HTTPRequest __instance)
         {
             Plugin.Logger.LogInfoOnce("HTTPRequest.EnumerateHeaders called");
-            __instance.AddHeader("X-TeslRebornPlugin-Version", Plugin.GetVersionString());
+            __instance.SetHeader("X-TeslRebornPlugin-Version", Plugin.GetVersionString());
         }
     }
 }

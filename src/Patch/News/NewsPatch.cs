@@ -88,47 +88,52 @@ namespace TeslRebornPlugin.Patch.News
                 // A null response means the request never completed, for example because the
                 // connection failed; both that and a non-success status show the unavailable
                 // panel.
-                if (resp != null && resp.IsSuccess)
+                try
                 {
-                    Plugin.Logger.LogInfo($"Success: {resp.DataAsText}");
-                    var data = JSON.Parse(resp.DataAsText);
-                    Plugin.Logger.LogInfo($"SecondaryCount: {secondaryNewsItems.Length}, Data items Count: {data["items"].Count}");
-
-                    // Update primary news item
-                    for (int i = 0; i < secondaryNewsItems.Length + 1; i++)
+                    if (resp != null && resp.IsSuccess)
                     {
-                        // Slots beyond the number of feed items are skipped and stay hidden,
-                        // because fetchNewsData hid every item before sending.
-                        if (i <= data["items"].Count - 1)
+                        Plugin.Logger.LogInfo($"Success: {resp.DataAsText}");
+                        var data = JSON.Parse(resp.DataAsText);
+                        Plugin.Logger.LogInfo($"SecondaryCount: {secondaryNewsItems.Length}, Data items Count: {data["items"].Count}");
+
+                        // Update primary news item
+                        for (int i = 0; i < secondaryNewsItems.Length + 1; i++)
                         {
-                            var mod_data = data["items"][i];
-                            Plugin.Logger.LogInfo($"News item: {(string)mod_data["title"]}");
-                            // DateTime.Parse uses the current culture and throws on a missing or
-                            // malformed createdAt, which ends this callback before the loading UI
-                            // is turned off.
-                            var dateTime = DateTime.Parse(mod_data["createdAt"]);
-                            // The first feed item fills the primary slot; item i fills secondary
-                            // slot i - 1.
-                            if (i == 0)
+                            // Slots beyond the number of feed items are skipped and stay hidden,
+                            // because fetchNewsData hid every item before sending.
+                            if (i <= data["items"].Count - 1)
                             {
-                                updatePrimaryNewsItem(primaryNewsItem, mod_data["title"], mod_data["content"], dateTime, mod_data["url"]);
-                            }
-                            else
-                            {
-                                var item = secondaryNewsItems[i - 1];
-                                updateSecondaryNewsItem(item, mod_data["title"], dateTime, mod_data["url"]);
+                                var mod_data = data["items"][i];
+                                Plugin.Logger.LogInfo($"News item: {(string)mod_data["title"]}");
+                                // DateTime.Parse uses the current culture and throws on a missing or
+                                // malformed createdAt, which ends this callback; the loading UI is
+                                // still turned off below.
+                                var dateTime = DateTime.Parse(mod_data["createdAt"]);
+                                // The first feed item fills the primary slot; item i fills secondary
+                                // slot i - 1.
+                                if (i == 0)
+                                {
+                                    updatePrimaryNewsItem(primaryNewsItem, mod_data["title"], mod_data["content"], dateTime, mod_data["url"]);
+                                }
+                                else
+                                {
+                                    var item = secondaryNewsItems[i - 1];
+                                    updateSecondaryNewsItem(item, mod_data["title"], dateTime, mod_data["url"]);
+                                }
                             }
                         }
                     }
+                    else
+                    {
+                        Plugin.Logger.LogError($"Failed to load news: {resp?.StatusCode} - {resp?.Message}");
+                        unavailableUi.SetActive(true);
+                    }
                 }
-                else
+                finally
                 {
-                    Plugin.Logger.LogError($"Failed to load news: {resp?.StatusCode} - {resp?.Message}");
-                    unavailableUi.SetActive(true);
+                    loadingUi.SetActive(false);
+                    loadInProgressField.SetValue(menuNewsWidget, false);
                 }
-
-                loadingUi.SetActive(false);
-                loadInProgressField.SetValue(menuNewsWidget, false);
             }, "https://news-feed.example/news.json");
 
             yield return null;
