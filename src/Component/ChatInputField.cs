@@ -161,7 +161,7 @@ namespace TeslRebornPlugin.Component
             {
                 // Arrow and Backspace presses end OnGUI here, even when no link was involved, so
                 // the pending-change block below never sees them.
-                if (UpdateCarretPosition(Event.current))
+                if (UpdateCaretPosition(Event.current))
                 {
                     return;
                 }
@@ -354,7 +354,7 @@ namespace TeslRebornPlugin.Component
     
 
 
-        private bool UpdateCarretPosition(Event e)
+        private bool UpdateCaretPosition(Event e)
         {
 
             int startIdx = 0;

@@ -5,7 +5,7 @@ namespace TeslRebornPlugin.Utils;
 public class RectUtilities
 {
     /// <summary>
-    /// Increases the rect size by a certain amount amount while keeping it centered.
+    /// Increases the rect size by a certain amount while keeping it centered.
     /// </summary>
     /// <param name="rectTransform">Rect to change</param>
     /// <param name="size">Amount to change</param>
@@ -26,7 +26,7 @@ public class RectUtilities
     
     
     /// <summary>
-    /// Decreases the rect size by a certain amount amount while keeping it centered.
+    /// Decreases the rect size by a certain amount while keeping it centered.
     /// </summary>
     /// <param name="rectTransform">Rect to change</param>
     /// <param name="size">Amount to change</param>

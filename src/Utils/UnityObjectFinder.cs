@@ -27,7 +27,7 @@ public static class UnityObjectFinder
     /// Returns text mesh pro 
     /// </summary>
     /// <returns>Default font asset</returns>
-    public static TMP_FontAsset FindDefaulFontAsset()
+    public static TMP_FontAsset FindDefaultFontAsset()
     {
         // The cached font is reused even if the scene changes after the first lookup.
         if (_defaultFontAsset != null)

@@ -105,7 +105,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
         _richText.enableAutoSizing = false;
 
         _richText.spriteAsset = _richTextFormatter.EmojiSpriteSheet.Asset;
-        _richText.font = UnityObjectFinder.FindDefaulFontAsset();
+        _richText.font = UnityObjectFinder.FindDefaultFontAsset();
 
         Plugin.Logger.LogInfo("ChatMessageEntryTmpBridge initialized successfully.");
     }
