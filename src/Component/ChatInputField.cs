@@ -20,7 +20,7 @@ namespace TeslRebornPlugin.Component
         /// nothing is pending. While it is non-zero, OnGUI swallows key events and IsReadyForInput
         /// reports false.
         /// </summary>
-        private int _lengthChange;
+        private int _pendingCaretPosition;
 
         private RectTransform _inputFieldRect;
         private LayoutElement _inputFieldLayoutElement;
@@ -171,7 +171,7 @@ namespace TeslRebornPlugin.Component
             // land at a stale caret before LateUpdate repositions it.
             if (Event.current.type == EventType.KeyDown || Event.current.type == EventType.KeyUp)
             {
-                if (_lengthChange != 0)
+                if (_pendingCaretPosition != 0)
                 {
                     Event.current.Use();
                     return;
@@ -190,7 +190,7 @@ namespace TeslRebornPlugin.Component
 
         public bool IsReadyForInput()
         {
-            return _inputField != null && _lengthChange == 0;
+            return _inputField != null && _pendingCaretPosition == 0;
         }
 
         public void ReplaceText(string text, int startIndex = 0, int length = 0)
@@ -213,7 +213,7 @@ namespace TeslRebornPlugin.Component
             // The caret goes after the inserted text. With start 5 and "abc" this is 8. The field
             // may reset the caret when text is assigned, so the value is taken from start and
             // applied later in LateUpdate.
-            _lengthChange = start + text.Length;
+            _pendingCaretPosition = start + text.Length;
         }
 
         public void InsertTextOnLastCaretPosition(string text)
@@ -250,9 +250,9 @@ namespace TeslRebornPlugin.Component
             }
 
             // This is computed before text is assigned because stringPosition can change once the
-            // text is set. If it is zero, meaning an empty insert at index 0, UpdateLengthChange
-            // treats it as nothing pending.
-            _lengthChange = _inputField.stringPosition + text.Length;
+            // text is set. If it is zero, meaning an empty insert at index 0,
+            // ApplyPendingCaretPosition treats it as nothing pending.
+            _pendingCaretPosition = _inputField.stringPosition + text.Length;
 
 
             _inputField.text = fullText.Insert(_inputField.stringPosition, text);
@@ -265,25 +265,25 @@ namespace TeslRebornPlugin.Component
                 return;
             }
 
-            UpdateLengthChange();
+            ApplyPendingCaretPosition();
             UpdateInputFieldHeight();
         }
 
-        private void UpdateLengthChange()
+        private void ApplyPendingCaretPosition()
         {
-            if (_lengthChange > 0)
+            if (_pendingCaretPosition > 0)
             {
-                Plugin.Logger.LogInfo($"OnInputFieldValueChanged: text changed, length change: {_lengthChange}");
+                Plugin.Logger.LogInfo($"OnInputFieldValueChanged: text changed, length change: {_pendingCaretPosition}");
 
                 // The caret is applied one frame after the text change, after the field has
                 // finished its own caret handling for the new text.
-                _inputField.selectionStringAnchorPosition = _lengthChange;
-                _inputField.selectionStringFocusPosition = _lengthChange;
-                _inputField.stringPosition = _lengthChange;
+                _inputField.selectionStringAnchorPosition = _pendingCaretPosition;
+                _inputField.selectionStringFocusPosition = _pendingCaretPosition;
+                _inputField.stringPosition = _pendingCaretPosition;
 
                 _inputField.ForceLabelUpdate();
 
-                _lengthChange = 0;
+                _pendingCaretPosition = 0;
 
                 Plugin.Logger.LogInfo($"OnInputFieldValueChanged: updatedStringPosition: {_inputField.stringPosition}");
             }

@@ -28,7 +28,7 @@ namespace TeslRebornPlugin.Component.Chat
         private string _currentQuery;
 
         private int _selectedIndex = -1;
-        private int _lengthChange;
+        private int _pendingCaretPosition;
 
         private int _colonStartIndex = -1;
         private int _lastCaretPosition = -1;
@@ -154,9 +154,9 @@ namespace TeslRebornPlugin.Component.Chat
 
             if (Event.current.type is EventType.KeyDown or EventType.KeyUp)
             {
-                // While _lengthChange is non-zero, key events are swallowed until LateUpdate
-                // resets it at the end of the frame.
-                if (_lengthChange != 0)
+                // While _pendingCaretPosition is non-zero, key events are swallowed until
+                // LateUpdate resets it at the end of the frame.
+                if (_pendingCaretPosition != 0)
                 {
                     Event.current.Use();
                     return;
@@ -179,8 +179,8 @@ namespace TeslRebornPlugin.Component.Chat
         }
 
         /// <summary>
-        /// Pending text and the length change apply to a single frame only, and are cleared once
-        /// all of that frame's GUI events have run.
+        /// Pending text and the pending caret position apply to a single frame only, and are
+        /// cleared once all of that frame's GUI events have run.
         /// </summary>
         private void LateUpdate()
         {
@@ -189,9 +189,9 @@ namespace TeslRebornPlugin.Component.Chat
                 _pendingText = null;
             }
 
-            if (_lengthChange != 0)
+            if (_pendingCaretPosition != 0)
             {
-                _lengthChange = 0;
+                _pendingCaretPosition = 0;
             }
         }
 
