@@ -150,23 +150,23 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
             cultureInfoUsed = CultureInfo.InvariantCulture;
         }
 
-        string format;
+        string time;
 
         // Polish always uses a fixed 24-hour HH:mm format instead of the culture's short time
         // pattern.
         if (LocalizationManager.Instance.CurrentCultureName == "pl-PL")
         {
-            format = timestamp.ToString("HH:mm");
+            time = timestamp.ToString("HH:mm");
         }
         else
         {
-            format = timestamp.ToString("t", cultureInfoUsed);
+            time = timestamp.ToString("t", cultureInfoUsed);
         }
 
         // The username and message both pass through the formatter, which produces the link tags
         // that the click and hover code read back.
         _formattedText =
-            $"<b>{_richTextFormatter.Format(username)}</b> <color=#888888><size=80%>" + format + "</size></color>\n" +
+            $"<b>{_richTextFormatter.Format(username)}</b> <color=#888888><size=80%>" + time + "</size></color>\n" +
             _richTextFormatter.Format(message);
 
         _richText.text = _formattedText;

@@ -26,20 +26,20 @@ namespace TeslRebornPlugin.Patch.Inventory
             var gridField = typeof(DeckPickerWin).GetField("_grid", BindingFlags.NonPublic | BindingFlags.Instance);
             var grid = (GameObject)gridField.GetValue(__instance);
             
-            var _activeDeckIdField = typeof(DeckPickerWin).GetField("_activeDeckId", BindingFlags.NonPublic | BindingFlags.Instance);
+            var activeDeckIdField = typeof(DeckPickerWin).GetField("_activeDeckId", BindingFlags.NonPublic | BindingFlags.Instance);
             // These locals are copies taken at Awake; the listener updates only the copies, never
             // the picker's fields.
-            var _activeDeckId = (long)_activeDeckIdField.GetValue(__instance);
+            var activeDeckId = (long)activeDeckIdField.GetValue(__instance);
             
-            var _activeDeckTileField = typeof(DeckPickerWin).GetField("_activeDeckTile", BindingFlags.NonPublic | BindingFlags.Instance);
-            var _activeDeckTile = (DeckTile)_activeDeckTileField.GetValue(__instance);
+            var activeDeckTileField = typeof(DeckPickerWin).GetField("_activeDeckTile", BindingFlags.NonPublic | BindingFlags.Instance);
+            var activeDeckTile = (DeckTile)activeDeckTileField.GetValue(__instance);
             
             // Filters the visible tiles on each change and selects the first tile that stays
             // visible.
             searchRoot.InputField.onValueChanged.AddListener((UnityAction<string>)delegate(string value)
             {
-                _activeDeckId = 0L;
-                _activeDeckTile = null;
+                activeDeckId = 0L;
+                activeDeckTile = null;
                 foreach (Transform item in grid.transform)
                 {
                     DeckTile component = item.GetComponent<DeckTile>();
@@ -48,16 +48,16 @@ namespace TeslRebornPlugin.Patch.Inventory
                         Plugin.Logger.LogInfo("Checking DeckTile: " + component.DeckNameText.text);
                         // An empty query shows every tile; otherwise it is a case-insensitive
                         // substring match on the deck name.
-                        bool flag = string.IsNullOrEmpty(value) || component.DeckNameText.text.IndexOf(value, global::System.StringComparison.OrdinalIgnoreCase) >= 0;
-                        ((UnityEngine.Component)component).gameObject.SetActive(flag);
-                        if (_activeDeckId == 0L && flag)
+                        bool isMatch = string.IsNullOrEmpty(value) || component.DeckNameText.text.IndexOf(value, global::System.StringComparison.OrdinalIgnoreCase) >= 0;
+                        ((UnityEngine.Component)component).gameObject.SetActive(isMatch);
+                        if (activeDeckId == 0L && isMatch)
                         {
-                            _activeDeckId = component.GetDeckId();
-                            _activeDeckTile = component;
+                            activeDeckId = component.GetDeckId();
+                            activeDeckTile = component;
                         }
                         // Every tile is re-toggled, so only the first match stays on; hidden tiles
                         // are turned off.
-                        component.SetToggleIsOn(_activeDeckId == component.GetDeckId());
+                        component.SetToggleIsOn(activeDeckId == component.GetDeckId());
                     }
                 }
             });

@@ -29,9 +29,9 @@ namespace TeslRebornPlugin.Patch.Localization
 
             // The private dictionary is changed in place; a renamed field would make GetField
             // return null and throw here.
-            var _localizedData = typeof(LocalizationManager)
+            var localizedDataField = typeof(LocalizationManager)
                 .GetField("_localizedData", BindingFlags.NonPublic | BindingFlags.Instance);
-            var localizedData = (Dictionary<string, string>)_localizedData.GetValue(lm);
+            var localizedData = (Dictionary<string, string>)localizedDataField.GetValue(lm);
 
             ApplyTranslationFixes(localizedData, lm.CurrentLanguageCode);
 

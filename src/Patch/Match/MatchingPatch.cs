@@ -156,10 +156,10 @@ namespace TeslRebornPlugin.Patch.Match
                     {
                         // InventoryTypes and InventoryValues are parallel lists; the title code is
                         // the value at the same index as "title".
-                        int TitleIndex = playerData.InventoryTypes.IndexOf("title");
-                        if (TitleIndex >= 0)
+                        int titleIndex = playerData.InventoryTypes.IndexOf("title");
+                        if (titleIndex >= 0)
                         {
-                            string titleCode = playerData.InventoryValues[TitleIndex];
+                            string titleCode = playerData.InventoryValues[titleIndex];
                             Plugin.Logger.LogInfo($"Found active title banner for player {playerData.PlayerInstanceId}, checking for reborn keeper title...");
                             // The banner is recoloured by rarity only when the code matches a
                             // configured title; unknown codes keep the default look.

@@ -36,7 +36,7 @@ namespace TeslRebornPlugin.Patch.News
             var handler = new LoadNewsPatch(__instance, languageCode);
             // The returned enumerator only starts the request and yields once; the widget is
             // filled later from the HTTP callback, not while the coroutine runs.
-            __result = handler.updateNews();
+            __result = handler.UpdateNews();
             // Returning false skips the game's own LoadNews, so its feed is never requested.
             return false; // Skip original method
         }
@@ -72,7 +72,7 @@ namespace TeslRebornPlugin.Patch.News
             Plugin.Logger.LogInfo($"Initializing MenuNewsWidgetMod with language: {languageCode}");
         }
 
-        public IEnumerator updateNews()
+        public IEnumerator UpdateNews()
         {
             // The in-progress flag is set before the request and cleared only in the callback, on
             // both the success and the failure path.
@@ -82,7 +82,7 @@ namespace TeslRebornPlugin.Patch.News
 
             // The same address is passed as the fallback, so a failed request is retried once
             // against it before the failure reaches this callback.
-            fetchNewsData("https://news-feed.example/news.json", (_, resp) =>
+            FetchNewsData("https://news-feed.example/news.json", (_, resp) =>
             {
                 Plugin.Logger.LogInfo($"Go a response: {resp?.IsSuccess}, code: {resp?.StatusCode}, message: {resp?.Message}");
                 // A null response means the request never completed, for example because the
@@ -100,25 +100,25 @@ namespace TeslRebornPlugin.Patch.News
                         for (int i = 0; i < secondaryNewsItems.Length + 1; i++)
                         {
                             // Slots beyond the number of feed items are skipped and stay hidden,
-                            // because fetchNewsData hid every item before sending.
+                            // because FetchNewsData hid every item before sending.
                             if (i <= data["items"].Count - 1)
                             {
-                                var mod_data = data["items"][i];
-                                Plugin.Logger.LogInfo($"News item: {(string)mod_data["title"]}");
+                                var newsItem = data["items"][i];
+                                Plugin.Logger.LogInfo($"News item: {(string)newsItem["title"]}");
                                 // DateTime.Parse uses the current culture and throws on a missing or
                                 // malformed createdAt, which ends this callback; the loading UI is
                                 // still turned off below.
-                                var dateTime = DateTime.Parse(mod_data["createdAt"]);
+                                var dateTime = DateTime.Parse(newsItem["createdAt"]);
                                 // The first feed item fills the primary slot; item i fills secondary
                                 // slot i - 1.
                                 if (i == 0)
                                 {
-                                    updatePrimaryNewsItem(primaryNewsItem, mod_data["title"], mod_data["content"], dateTime, mod_data["url"]);
+                                    UpdatePrimaryNewsItem(primaryNewsItem, newsItem["title"], newsItem["content"], dateTime, newsItem["url"]);
                                 }
                                 else
                                 {
                                     var item = secondaryNewsItems[i - 1];
-                                    updateSecondaryNewsItem(item, mod_data["title"], dateTime, mod_data["url"]);
+                                    UpdateSecondaryNewsItem(item, newsItem["title"], dateTime, newsItem["url"]);
                                 }
                             }
                         }
@@ -143,7 +143,7 @@ namespace TeslRebornPlugin.Patch.News
         /// Hides every news item, sends a GET request and, if it fails and a fallback is given,
         /// retries once with the fallback and no further fallback.
         /// </summary>
-        private void fetchNewsData(string url, OnRequestFinishedDelegate callback, string fallbackUrl = null)
+        private void FetchNewsData(string url, OnRequestFinishedDelegate callback, string fallbackUrl = null)
         {
             // Hide primary and secondary news items until we have data
             primaryNewsItem.Root.SetActive(false);
@@ -160,7 +160,7 @@ namespace TeslRebornPlugin.Patch.News
                     Plugin.Logger.LogError($"Error fetching news from {url}");
                     Plugin.Logger.LogInfo($"Attempting to fetch from fallback URL: {fallbackUrl}");
                     // If primary URL fails, try fallback URL
-                    fetchNewsData(fallbackUrl, callback, null);
+                    FetchNewsData(fallbackUrl, callback, null);
                     return;
                 }
 
@@ -174,7 +174,7 @@ namespace TeslRebornPlugin.Patch.News
         /// <summary>
         /// Updates the primary news item UI with the provided data.
         /// </summary>
-        private void updatePrimaryNewsItem(MenuNewsWidget.PrimaryNewsItem item, string title, string description, DateTime dateTime, string url)
+        private void UpdatePrimaryNewsItem(MenuNewsWidget.PrimaryNewsItem item, string title, string description, DateTime dateTime, string url)
         {
             Plugin.Logger.LogInfo($"Primary news item: {title}");
             item.TitleText.text = title;
@@ -183,25 +183,25 @@ namespace TeslRebornPlugin.Patch.News
             item.MonthText.text = LocalizationManager.Instance.GetText(GetMonthLocKey(dateTime.Month));
             item.DayText.text = dateTime.Day.ToString();
             item.Root.SetActive(true);
-            addUrlListener(item.Button, url);
+            AddUrlListener(item.Button, url);
             Plugin.Logger.LogInfo($"Primary news item: success");
         }
 
         /// <summary>
         /// Updates the secondary news item UI with the provided data.
         /// </summary>
-        private void updateSecondaryNewsItem(MenuNewsWidget.SecondaryNewsItem item, string title, DateTime dateTime, string url)
+        private void UpdateSecondaryNewsItem(MenuNewsWidget.SecondaryNewsItem item, string title, DateTime dateTime, string url)
         {
             Plugin.Logger.LogInfo($"Secondary news item: {title}");
             item.TitleText.text = title;
             item.MonthText.text = LocalizationManager.Instance.GetText(GetMonthLocKey(dateTime.Month));
             item.DayText.text = dateTime.Day.ToString();
             item.Root.SetActive(true);
-            addUrlListener(item.Button, url);
+            AddUrlListener(item.Button, url);
             Plugin.Logger.LogInfo($"Secondary news item: success");
         }
 
-        private void addUrlListener(Button button, string url)
+        private void AddUrlListener(Button button, string url)
         {
             // The buttons are reused across loads, so old listeners are removed first; otherwise
             // one click would open every earlier link.
