@@ -39,24 +39,17 @@ public class Plugin : BaseUnityPlugin
     {
         // Resolves to the folder holding this plugin's DLL, so data and images are looked up
         // beside the plugin rather than the game executable.
-        var assembly = Assembly.GetExecutingAssembly();
-        var dir = Path.GetDirectoryName(assembly.Location);
-
-        return dir;
+        return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
     }
 
     public static string GetDataPath()
     {
-        var path = GetPath();
-
-        return Path.Combine(path, "data");
+        return Path.Combine(GetPath(), "data");
     }
 
     public static string GetImagesPath()
     {
-        var path = GetDataPath();
-        
-        return Path.Combine(path, "images");
+        return Path.Combine(GetDataPath(), "images");
     }
     
     private void Awake()

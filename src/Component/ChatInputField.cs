@@ -336,7 +336,7 @@ namespace TeslRebornPlugin.Component
             // pivot 0 and the box growing from 80 to 120, the position does not move. With pivot
             // 1, it moves up by 40.
             anchoredPosition.y = _baseInputFieldAnchoredY +
-                ((_inputFieldRect.pivot.y) * (targetHeight - _baseInputFieldHeight));
+                (_inputFieldRect.pivot.y * (targetHeight - _baseInputFieldHeight));
             _inputFieldRect.anchoredPosition = anchoredPosition;
 
             LayoutRebuilder.ForceRebuildLayoutImmediate(_inputFieldRect);

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace TeslRebornPlugin.Patch;
 
-[HarmonyPatch((typeof(CreditsLoader)), "LoadCreditsForDisplay")]
+[HarmonyPatch(typeof(CreditsLoader), "LoadCreditsForDisplay")]
 internal class CreditsLoaderPatch
 {
     /// <summary>

@@ -25,7 +25,7 @@ public class HTTPRequest
 
             // The callback receives whatever SimpleJSON parses from the body, without further
             // checks.
-            var data = SimpleJSON.JSON.Parse(resp.DataAsText);
+            var data = JSON.Parse(resp.DataAsText);
             
             callback?.Invoke(data);
         });

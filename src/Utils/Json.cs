@@ -28,7 +28,6 @@ public static class Json
         // Throws on any deserialization warning as well as on failure; the reader is still closed
         // when this throws.
         _serializer.TryDeserialize(data, ref result).AssertSuccessWithoutWarnings();
-        sr.Close();
 
         return result;
     }

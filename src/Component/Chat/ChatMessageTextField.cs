@@ -29,7 +29,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
     private GameObject _textObj;
     private GameObject _emojiAnchor;
 
-    private System.DateTime _timestamp;
+    private DateTime _timestamp;
 
     private string _message;
     private string _username;
@@ -119,7 +119,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
         RichTextRebuild();
     }
 
-    public void SetText(string username, string message, System.DateTime timestamp)
+    public void SetText(string username, string message, DateTime timestamp)
     {
         if (_richText == null)
             return;
@@ -135,7 +135,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
         SetRichText(username, message, timestamp);
     }
 
-    private void SetRichText(string username, string message, System.DateTime timestamp)
+    private void SetRichText(string username, string message, DateTime timestamp)
     {
         CultureInfo cultureInfoUsed;
 

@@ -375,8 +375,7 @@ namespace TeslRebornPlugin.Component.Chat
 
         private EmojiSuggestionItem CreateSuggestionItem(EmojiSpriteDefinition spriteDefinition, int index)
         {
-            var position = $"Suggestion_{index}";
-            var itemObj = new GameObject(position, typeof(RectTransform), typeof(Image));
+            var itemObj = new GameObject($"Suggestion_{index}", typeof(RectTransform), typeof(Image));
             var itemRect = itemObj.GetComponent<RectTransform>();
             itemRect.SetParent(_contentTransform, false);
 

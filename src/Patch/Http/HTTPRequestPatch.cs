@@ -1,6 +1,5 @@
 using BestHTTP;
 using HarmonyLib;
-using TeslRebornPlugin;
 namespace TeslRebornPlugin.Patch.Http
 {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Reflection;
 using HarmonyLib;
 using TeslRebornPlugin.Utils;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
 using Image = UnityEngine.UI.Image;
@@ -22,7 +21,7 @@ namespace TeslRebornPlugin.Patch.Inventory
             // The component goes on the parent of the picker, so the search field is placed
             // outside the picker's own layout.
             var searchRoot = __instance.transform.parent.gameObject.AddComponent<DeckSearchField>();
-            searchRoot.transform.SetParent(__instance.transform.parent.transform, false);
+            searchRoot.transform.SetParent(__instance.transform.parent, false);
             var gridField = typeof(DeckPickerWin).GetField("_grid", BindingFlags.NonPublic | BindingFlags.Instance);
             var grid = (GameObject)gridField.GetValue(__instance);
             
@@ -36,20 +35,20 @@ namespace TeslRebornPlugin.Patch.Inventory
             
             // Filters the visible tiles on each change and selects the first tile that stays
             // visible.
-            searchRoot.InputField.onValueChanged.AddListener((UnityAction<string>)delegate(string value)
+            searchRoot.InputField.onValueChanged.AddListener(delegate(string value)
             {
                 activeDeckId = 0L;
                 activeDeckTile = null;
                 foreach (Transform item in grid.transform)
                 {
                     DeckTile component = item.GetComponent<DeckTile>();
-                    if (!(component == null))
+                    if (component != null)
                     {
                         Plugin.Logger.LogInfo("Checking DeckTile: " + component.DeckNameText.text);
                         // An empty query shows every tile; otherwise it is a case-insensitive
                         // substring match on the deck name.
-                        bool isMatch = string.IsNullOrEmpty(value) || component.DeckNameText.text.IndexOf(value, global::System.StringComparison.OrdinalIgnoreCase) >= 0;
-                        ((UnityEngine.Component)component).gameObject.SetActive(isMatch);
+                        bool isMatch = string.IsNullOrEmpty(value) || component.DeckNameText.text.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
+                        component.gameObject.SetActive(isMatch);
                         if (activeDeckId == 0L && isMatch)
                         {
                             activeDeckId = component.GetDeckId();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using HarmonyLib;
 using Pixelplacement;
 using SparkleServices;
@@ -22,8 +21,8 @@ namespace TeslRebornPlugin.Patch.Inventory
         [HarmonyPatch("Awake")]
         public static void Awake_Postfix(DeckTile __instance)
         {
-            Text deckNameText = (Text)typeof(DeckTile).GetField("DeckNameText", BindingFlags.Instance | BindingFlags.Public).GetValue(__instance);
-            GameObject invalidIcon = (GameObject)typeof(DeckTile).GetField("InvalidIcon", BindingFlags.Instance | BindingFlags.Public).GetValue(__instance);
+            Text deckNameText = __instance.DeckNameText;
+            GameObject invalidIcon = __instance.InvalidIcon;
             // Reparenting with worldPositionStays false keeps the icon's local layout, so the
             // anchor values below are relative to the tile itself.
             invalidIcon.transform.SetParent(__instance.transform, false);
@@ -60,7 +59,7 @@ namespace TeslRebornPlugin.Patch.Inventory
         })]
         public static void SetData_Prefix(Deck deck, bool disableInvalid, DeckTile __instance)
         {
-            Text deckNameText = (Text)typeof(DeckTile).GetField("DeckNameText", BindingFlags.Instance | BindingFlags.Public).GetValue(__instance);
+            Text deckNameText = __instance.DeckNameText;
             if (deckNameText == null)
             {
                 return;

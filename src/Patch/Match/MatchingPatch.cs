@@ -59,19 +59,19 @@ namespace TeslRebornPlugin.Patch.Match
             
             if (overlay == null)
             {
-                Plugin.Logger.LogError($"Could not find Overlay transform in MatchSeekingWin, cannot move friends button!");
+                Plugin.Logger.LogError("Could not find Overlay transform in MatchSeekingWin, cannot move friends button!");
                 return;
             }
             
             if(friendsWinDesktop == null)
             {
-                Plugin.Logger.LogError($"Could not find FriendsWinDesktop, cannot move friends button!");
+                Plugin.Logger.LogError("Could not find FriendsWinDesktop, cannot move friends button!");
                 return;
             }
 
             if(friendsBtn == null)
             {
-                Plugin.Logger.LogError($"Could not find MainMenuOverlay_Desktop/Layout_BottomLeftBtns/Core_Btn_Friends, cannot move friends button!");
+                Plugin.Logger.LogError("Could not find MainMenuOverlay_Desktop/Layout_BottomLeftBtns/Core_Btn_Friends, cannot move friends button!");
                 return;
             }
 

@@ -28,7 +28,7 @@ namespace TeslRebornPlugin.Patch.News
         {
             // The caller's language is ignored; the feed is only fetched and shown in English, and
             // this value is also stored as the last shown language.
-            Plugin.Logger.LogInfoOnce($"MenuNewsWidget.LoadNews: Patch Loaded!");
+            Plugin.Logger.LogInfoOnce("MenuNewsWidget.LoadNews: Patch Loaded!");
             languageCode = "en";
 
             // A new handler is built on every call, so the private fields of the widget are read
@@ -184,7 +184,7 @@ namespace TeslRebornPlugin.Patch.News
             item.DayText.text = dateTime.Day.ToString();
             item.Root.SetActive(true);
             AddUrlListener(item.Button, url);
-            Plugin.Logger.LogInfo($"Primary news item: success");
+            Plugin.Logger.LogInfo("Primary news item: success");
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace TeslRebornPlugin.Patch.News
             item.DayText.text = dateTime.Day.ToString();
             item.Root.SetActive(true);
             AddUrlListener(item.Button, url);
-            Plugin.Logger.LogInfo($"Secondary news item: success");
+            Plugin.Logger.LogInfo("Secondary news item: success");
         }
 
         private void AddUrlListener(Button button, string url)

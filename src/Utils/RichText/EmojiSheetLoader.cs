@@ -181,26 +181,20 @@ public class EmojiSheetLoader
         public int GetSpriteIndex(EmojiSpriteDefinition sprite)
         {
             // Row-major and 1-based; e.g. row 2, column 3 with 8 columns gives (1 × 8) + 2 = 10.
-            var index = (sprite.Row -1) * Columns + (sprite.Column -1);
-            
-            return index;
+            return (sprite.Row -1) * Columns + (sprite.Column -1);
         }
         
         public int GetSpriteXOffset(EmojiSpriteDefinition sprite)
         {
             // Left edge in pixels; column 3 with SpriteSize 64 gives 128.
-            var index = (sprite.Column -1) * Definition.SpriteSize;
-            
-            return index;
+            return (sprite.Column -1) * Definition.SpriteSize;
         }
         
         public int GetSpriteYOffset(EmojiSpriteDefinition sprite)
         {
             // Uses the unsubtracted row, giving the distance from the top to the cell's bottom
             // edge, since textures count y from the bottom.
-            var index = sprite.Row * Definition.SpriteSize;
-            
-            return index;
+            return sprite.Row * Definition.SpriteSize;
         }
         
         private void InitializeSpriteAsset(Texture2D texture, Shader shader)
@@ -233,7 +227,7 @@ public class EmojiSheetLoader
                     }
                     
                     var index = GetSpriteIndex(sprite);
-                    var item = new TMPro.TMP_Sprite
+                    var item = new TMP_Sprite
                     {
                         id = index,
                         name = sprite.Name,

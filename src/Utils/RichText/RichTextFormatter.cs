@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.RegularExpressions;
 using Pixelplacement;
 using TMPro;
 using UnityEngine;
-using Regex = System.Text.RegularExpressions.Regex;
 
 namespace TeslRebornPlugin.Utils.RichText;
 
@@ -132,14 +130,14 @@ public class RichTextFormatter
 
     private string ShortenLinkId(string linkId)
     {
-        if ((linkId == "") || (linkId.Length <= maxRichTextLinkIdLength))
+        if (linkId == "" || linkId.Length <= maxRichTextLinkIdLength)
         {
             return linkId;
         }
             
         // Keys count up from the lookup's size; each long link gets a new key, even for repeated
         // links.
-        var value = "ref:" + _richTextLinkIdLookup.Count();
+        var value = "ref:" + _richTextLinkIdLookup.Count;
         _richTextLinkIdLookup[value] = linkId;
         return value; 
     }
