@@ -50,7 +50,7 @@ namespace TeslRebornPlugin.Patch
             Image backgroundImage = backgroundObject.AddComponent<Image>();
             backgroundImage.sprite = CreateGradientSprite();
             backgroundImage.type = Image.Type.Sliced;
-            backgroundImage.color = new Color(1f, 1f, 1f, 1f);
+            backgroundImage.color = Color.white;
             
             // Clone the tipsLabel object for the custom label
             GameObject newLabelObject = Object.Instantiate(tipsLabel.gameObject, containerObject.transform);

@@ -202,9 +202,9 @@ namespace TeslRebornPlugin.Component.Chat
             panelRect.SetParent(transform, false);
             panelRect.anchorMin = new Vector2(0, 1);
             panelRect.anchorMax = new Vector2(1, 1);
-            panelRect.pivot = new Vector2(0, 0);
+            panelRect.pivot = Vector2.zero;
             panelRect.anchoredPosition = new Vector2(0, PaddingTop);
-            panelRect.sizeDelta = new Vector2(0, 0);
+            panelRect.sizeDelta = Vector2.zero;
 
             var panelImage = _suggestionPanel.GetComponent<Image>();
             panelImage.color = new Color(0.12f, 0.12f, 0.14f, 0.95f);
@@ -232,7 +232,7 @@ namespace TeslRebornPlugin.Component.Chat
             _contentTransform.anchorMax = new Vector2(1, 1);
             _contentTransform.pivot = new Vector2(0.5f, 1);
             _contentTransform.anchoredPosition = Vector2.zero;
-            _contentTransform.sizeDelta = new Vector2(0, 0);
+            _contentTransform.sizeDelta = Vector2.zero;
 
             var layoutGroup = contentObj.GetComponent<VerticalLayoutGroup>();
             layoutGroup.padding = new RectOffset(8, 8, (int)PaddingTop, (int)PaddingBottom);
@@ -250,7 +250,7 @@ namespace TeslRebornPlugin.Component.Chat
             _scrollRect.content = _contentTransform;
             _scrollRect.viewport = viewportRect;
             _scrollRect.movementType = ScrollRect.MovementType.Clamped;
-            _scrollRect.scrollSensitivity = 36;
+            _scrollRect.scrollSensitivity = ItemHeight;
 
             var scrollbarObj = new GameObject("Scrollbar", typeof(RectTransform), typeof(Image), typeof(Scrollbar));
             var scrollbarRect = scrollbarObj.GetComponent<RectTransform>();

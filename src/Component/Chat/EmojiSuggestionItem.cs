@@ -14,7 +14,7 @@ namespace TeslRebornPlugin.Component.Chat
     public class EmojiSuggestionItem : MonoBehaviour, IPointerEnterHandler, IPointerClickHandler
     {
         private const float ItemHeight = 36;
-        private static readonly Color NormalColor = new(0f, 0f, 0f, 0f);
+        private static readonly Color NormalColor = Color.clear;
         private static readonly Color HighlightColor = new(0.3f, 0.3f, 0.36f, 1f);
 
         private EmojiAutocomplete _owner;

@@ -92,7 +92,7 @@ namespace TeslRebornPlugin.Patch.Inventory
             bgRect.pivot = new Vector2(0.5f, 1f);
             bgRect.anchoredPosition = new Vector2(0f, 23f);
             var bgImage = bgObject.AddComponent<Image>();
-            bgImage.color = new Color(0f, 0f, 0f, 1f);
+            bgImage.color = Color.black;
 
             var searchRootObject = new GameObject("DeckSearchField") { layer = parentCanvas.gameObject.layer };
             searchRootObject.transform.SetParent(parent, false);

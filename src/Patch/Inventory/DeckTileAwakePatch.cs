@@ -27,9 +27,9 @@ namespace TeslRebornPlugin.Patch.Inventory
             // anchor values below are relative to the tile itself.
             invalidIcon.transform.SetParent(__instance.transform, false);
             RectTransform invalidIconRect = invalidIcon.GetComponent<RectTransform>();
-            invalidIconRect.anchorMin = new Vector2(1f, 1f);
-            invalidIconRect.anchorMax = new Vector2(1f, 1f);
-            invalidIconRect.pivot = new Vector2(1f, 1f);
+            invalidIconRect.anchorMin = Vector2.one;
+            invalidIconRect.anchorMax = Vector2.one;
+            invalidIconRect.pivot = Vector2.one;
             invalidIconRect.anchoredPosition = new Vector2(-10f, -10f);
             invalidIconRect.sizeDelta = new Vector2(25f, 25f);
             // Allow DeckNameText size to be dynamic and adjust text to be so that it doesn't overlap with WinLossRatioLabel
