@@ -16,7 +16,7 @@ namespace TeslRebornPlugin.Patch.Inventory
     {
         [HarmonyPostfix]
         [HarmonyPatch("Awake")]
-        public static void PostFix_Awake(DeckPickerWin __instance)
+        public static void Postfix_Awake(DeckPickerWin __instance)
         {
             // The component goes on the parent of the picker, so the search field is placed
             // outside the picker's own layout.

@@ -84,7 +84,7 @@ namespace TeslRebornPlugin.Patch.Stats
 
         // ----- Helper methods -----
 
-        private static void CreatePlayedAtText(LocalizeTextMeshProUGUI winLossText, MatchEntryExtended matchEntryData)
+        private static void CreatePlayedAtText(LocalizeTextMeshProUGUI winLossText, MatchEntryExtended matchEntryExtData)
         {
             // A clone of the win/loss label keeps its style; its name lets a later UpdateUi find it.
             GameObject textObject = Object.Instantiate(winLossText.gameObject, winLossText.transform.parent);
@@ -92,7 +92,7 @@ namespace TeslRebornPlugin.Patch.Stats
             LocalizeTextMeshProUGUI newText = textObject.GetComponent<LocalizeTextMeshProUGUI>();
             TextMeshProUGUI textComponent = newText.GetComponent<TextMeshProUGUI>();
 
-            DateTime playedAt = matchEntryData.playedAt;
+            DateTime playedAt = matchEntryExtData.playedAt;
             RectTransform rt = newText.GetComponent<RectTransform>();
 
             Vector2 startPos = rt.offsetMin;
@@ -139,7 +139,7 @@ namespace TeslRebornPlugin.Patch.Stats
         private static void UpdateDeckInfo(
             MatchEntry __instance,
             MatchEntryExtended matchEntryExtData,
-            SparkleServices.Stats.MatchEntry matchEntryData)
+            SparkleServices.Stats.MatchEntry match)
         {
             // A deckId of -1 together with an empty name means there is no deck data to show.
             if (matchEntryExtData.deckId == -1 && string.IsNullOrEmpty(matchEntryExtData.deckName))
@@ -154,8 +154,8 @@ namespace TeslRebornPlugin.Patch.Stats
             UpdateDeckImages(userDeckImages, __instance);
 
             // Friendly and tutorial matches get the styled images but no tooltip or deck link.
-            if (matchEntryData.matchMode == MatchMode.FRIENDLY.ToString() ||
-                matchEntryData.matchMode == MatchMode.TUTORIAL.ToString())
+            if (match.matchMode == MatchMode.FRIENDLY.ToString() ||
+                match.matchMode == MatchMode.TUTORIAL.ToString())
             {
                 return;
             }
@@ -223,7 +223,7 @@ namespace TeslRebornPlugin.Patch.Stats
         private static void UpdateOpponentDeckInfo(
             MatchEntry __instance,
             MatchEntryExtended matchEntryExtData,
-            SparkleServices.Stats.MatchEntry matchEntryData)
+            SparkleServices.Stats.MatchEntry match)
         {
             if (string.IsNullOrEmpty(matchEntryExtData.opponentDeckName))
             {
@@ -236,8 +236,8 @@ namespace TeslRebornPlugin.Patch.Stats
 
             UpdateDeckImages(opponentDeckImages, __instance);
 
-            if (matchEntryData.matchMode == MatchMode.FRIENDLY.ToString() ||
-                matchEntryData.matchMode == MatchMode.TUTORIAL.ToString())
+            if (match.matchMode == MatchMode.FRIENDLY.ToString() ||
+                match.matchMode == MatchMode.TUTORIAL.ToString())
             {
                 return;
             }
@@ -252,9 +252,9 @@ namespace TeslRebornPlugin.Patch.Stats
             }
 
             // For AI opponents the tooltip shows only the difficulty instead of a deck name.
-            if (matchEntryData.aiDifficulty != "None")
+            if (match.aiDifficulty != "None")
             {
-                string aiDifficultyText = LocalizationManager.Instance.GetText(AiDifficultyLocalizationKeys[matchEntryData.aiDifficulty]);
+                string aiDifficultyText = LocalizationManager.Instance.GetText(AiDifficultyLocalizationKeys[match.aiDifficulty]);
                 tooltipTrigger.SetLocalizedMessages(new List<string>() { aiDifficultyText });
                 return;
             }
