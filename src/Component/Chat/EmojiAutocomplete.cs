@@ -34,7 +34,7 @@ namespace TeslRebornPlugin.Component.Chat
         private int _lastCaretPosition = -1;
 
         private const int MaxVisibleItems = 10;
-        private const int ItemHeight = 36;
+        internal const int ItemHeight = 36;
         private const float ItemSpacing = 2;
         private const float PaddingTop = 4;
         private const float PaddingBottom = 4;

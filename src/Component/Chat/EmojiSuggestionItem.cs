@@ -13,7 +13,6 @@ namespace TeslRebornPlugin.Component.Chat
     /// </summary>
     public class EmojiSuggestionItem : MonoBehaviour, IPointerEnterHandler, IPointerClickHandler
     {
-        private const float ItemHeight = 36;
         private static readonly Color NormalColor = Color.clear;
         private static readonly Color HighlightColor = new(0.3f, 0.3f, 0.36f, 1f);
 
@@ -31,8 +30,8 @@ namespace TeslRebornPlugin.Component.Chat
             _background = GetComponent<Image>();
 
             var layoutElement = gameObject.AddComponent<LayoutElement>();
-            layoutElement.minHeight = ItemHeight;
-            layoutElement.preferredHeight = ItemHeight;
+            layoutElement.minHeight = EmojiAutocomplete.ItemHeight;
+            layoutElement.preferredHeight = EmojiAutocomplete.ItemHeight;
 
             var labelObject = new GameObject("Label", typeof(RectTransform));
             var labelRect = (RectTransform)labelObject.transform;
